@@ -138,6 +138,7 @@ namespace VroomDash
             Plugin.Settings.IsNightModeCustomColorsActivated = NightModeCustomColorsCheckBox.IsChecked ?? false;
             Plugin.Settings.IsNightModeAutomatic = NightModeAutomaticCheckBox.IsChecked ?? false;
             Plugin.Settings.IsNightModeManualEnabled = NightModeManualEnabledCheckBox.IsChecked ?? true;
+            Plugin.Settings.isLiftLedsEnabled = LiftLedsCheckBox.IsChecked ?? true;
 
             Plugin.SaveSettings();
         }
