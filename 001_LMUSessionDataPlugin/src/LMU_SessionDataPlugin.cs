@@ -290,7 +290,7 @@ namespace LMU_SessionDataPlugin
                 _maxAvailableTires = tireInventory?["maxAvailableTires"]?.ToString() ?? "0";
                 _newTires = tireInventory?["newTires"]?.ToString() ?? "0";
                 PluginManager.SetPropertyValue<string>("Tires.MaxTiresAvailable", _maxAvailableTires);
-                PluginManager.SetPropertyValue<string>("Tires.NewTires", _newTires);
+                PluginManager.SetPropertyValue<string>("Tires.NewTiresAvailable", _newTires);
 
                 // Fetch Race Data
                 string rpUrl = "http://localhost:6397/rest/garage/UIScreen/RepairAndRefuel";
