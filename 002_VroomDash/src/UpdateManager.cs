@@ -92,8 +92,10 @@ namespace VroomDash
 
     public class UpdateManager
     {
-        private const string ManifestUrl    = "https://dash-updates.example/files/manifest.json";
-        private const string PatchNotesUrl  = "https://dash-updates.example/files/updates.json";
+        // Base address of the update server; the environment variable VROOMDASH_UPDATE_SERVER replaces it
+        private static readonly string UpdateServer = (Environment.GetEnvironmentVariable("VROOMDASH_UPDATE_SERVER") ?? "https://dash-updates.example/files/").TrimEnd('/');
+        private static readonly string ManifestUrl    = UpdateServer + "/manifest.json";
+        private static readonly string PatchNotesUrl  = UpdateServer + "/updates.json";
         private const string VersionsFileName = "VroomDashVersions.json";
         private const string LmuPluginName    = "LMU_SharedMemoryMapPlugin64.dll";
         private const string LmuSteamAppId    = "2399420";
