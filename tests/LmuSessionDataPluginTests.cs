@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using GameReaderCommon;
 using Newtonsoft.Json;
@@ -178,26 +179,34 @@ namespace Tests
             Assert.True(TestServer.WaitFor(() => "17".Equals(host.Manager.GetPropertyValue("Track.Corners"))));
 
             var log = new StringWriter();
+            var synced = TextWriter.Synchronized(log);
+            int Failures()
+            {
+                lock (synced)
+                    return Regex.Matches(log.ToString(), "Failed to fetch session data").Count;
+            }
             var console = Console.Out;
-            Console.SetOut(TextWriter.Synchronized(log));
+            Console.SetOut(synced);
             try
             {
                 _server.Set(PitStop, "{}", 500);
                 ServeSessions("Preset: Light");
-                ServeTires(3);
+                Assert.True(TestServer.WaitFor(() => Failures() > 0));
+                // One whole failing tick: sessions come before the failing endpoint, the rest is not read.
                 _server.Requests.Clear();
-                Assert.True(TestServer.WaitFor(() => log.ToString().Contains("Failed to fetch session data")));
+                int seen = Failures();
+                Assert.True(TestServer.WaitFor(() => Failures() > seen));
             }
             finally
             {
                 Console.SetOut(console);
             }
-            // Sessions come before the failing endpoint; the rest of the tick is not read.
             Assert.Equal("Low Grip", host.Manager.GetPropertyValue("Session.TrackSurface.Practice"));
             Assert.Equal(F(12.3, "F1"), host.Manager.GetPropertyValue("PitStopEstimate.Damage"));
-            Assert.Equal("8", host.Manager.GetPropertyValue("Tires.NewTiresAvailable"));
+            Assert.Contains(PitStop, _server.Requests);
             Assert.DoesNotContain(Tires, _server.Requests);
 
+            ServeTires(3);
             _server.Set(PitStop, "{}");
             _server.Set(Standings, "[]");
             Assert.True(TestServer.WaitFor(() => "3".Equals(host.Manager.GetPropertyValue("Tires.NewTiresAvailable"))));

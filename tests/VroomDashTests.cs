@@ -125,6 +125,12 @@ namespace Tests
 
         public object Property(string name) => Manager.GetPropertyValue(name);
 
+        /// <summary>
+        /// Waits for Init's manifest fetch to have merged the last component it lists.
+        /// </summary>
+        public bool WaitForManifest()
+            => TestServer.WaitFor(() => Plugin.UpdateManager.Components.Single(c => c.Name == "LMU_WeatherPlugin.dll").RemoteVersion != null);
+
         public void Dispose()
         {
             Plugin.End(Manager);
@@ -231,7 +237,8 @@ namespace Tests
             Assert.False(File.Exists(Path.Combine(VroomDashHost.Root, "VroomDashUpdates", "LMU_WeatherPlugin.dll")));
 
             var updates = _host.Plugin.UpdateManager;
-            Assert.True(TestServer.WaitFor(() => updates.ManifestLoaded));
+            Assert.True(_host.WaitForManifest());
+            Assert.True(updates.ManifestLoaded);
             Assert.Equal("1.1.0", updates.Components.Single(c => c.Name == "Vroom Dash.simhubdash").RemoteVersion);
             Assert.Equal(true, _host.Property("Update.VroomDash"));
             Assert.Equal(false, _host.Property("Update.VroomDash_dll"));
@@ -243,7 +250,7 @@ namespace Tests
         public async Task UpdateManager_InstallsStagesAndTracksComponents()
         {
             var updates = _host.Plugin.UpdateManager;
-            Assert.True(TestServer.WaitFor(() => updates.ManifestLoaded));
+            Assert.True(_host.WaitForManifest());
 
             var inputs = updates.Components.Single(c => c.Name == "Vroom Inputs.simhubdash");
             Assert.True(await updates.DownloadComponentAsync(inputs));
