@@ -8,7 +8,6 @@ using GameReaderCommon;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SimHub.Plugins;
-using VroomDash;
 using Xunit;
 
 namespace Tests
