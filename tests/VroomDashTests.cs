@@ -147,6 +147,8 @@ namespace Tests
             _host = host;
         }
 
+        private static JObject Saved(string path) => JObject.Parse(File.ReadAllText(path));
+
         private int[] LedRpms() => Enumerable.Range(1, 16).Select(i => (int)_host.Property($"CarLed{i:D2}Rpm")).ToArray();
 
         [Fact]
@@ -213,18 +215,18 @@ namespace Tests
             bool before = _host.Plugin.Settings.IsNightModeManuallyActivated;
             Assert.True(_host.Manager.TriggerAction("ToggleNightModeManually"));
             Assert.Equal(!before, _host.Property("IsNightModeManuallyActivated"));
-            Assert.Equal(!before, (bool)JObject.Parse(File.ReadAllText(VroomDashHost.SettingsFile))["IsNightModeManuallyActivated"]);
+            Assert.Equal(!before, (bool)Saved(VroomDashHost.SettingsFile)["IsNightModeManuallyActivated"]);
 
             _host.Plugin.Settings.InputTraceSize = 7;
             _host.Plugin.End(_host.Manager);
-            Assert.Equal(7, (int)JObject.Parse(File.ReadAllText(VroomDashHost.SettingsFile))["InputTraceSize"]);
+            Assert.Equal(7, (int)Saved(VroomDashHost.SettingsFile)["InputTraceSize"]);
 
             _host.Plugin.SetRevLightsVersion(2);
             _host.Plugin.SetRevLightsVersion(3);
             _host.Plugin.SetRevLightsVersion(0);
             Assert.Equal(2, _host.Plugin.GetCurrentRevLightsVersion());
             Assert.Equal(2, _host.Property("SelectedRevLights"));
-            Assert.Equal(2, (int)JObject.Parse(File.ReadAllText(VroomDashHost.SettingsFile))["SelectedRevLights"]);
+            Assert.Equal(2, (int)Saved(VroomDashHost.SettingsFile)["SelectedRevLights"]);
 
             Assert.Contains("InputPressed", _host.Manager.InputMappingNames);
         }
@@ -256,7 +258,7 @@ namespace Tests
             Assert.True(File.Exists(Path.Combine(VroomDashHost.Root, "DashTemplates", "Vroom Inputs", "inputs.djson")));
             Assert.True(File.Exists(Path.Combine(VroomDashHost.Root, "DashTemplates", "Vroom Inputs Overlay", "overlay.djson")));
             updates.CommitInstalledVersion(inputs);
-            Assert.Equal("1.0.0", (string)JObject.Parse(File.ReadAllText(VroomDashHost.VersionsFile))["Vroom Inputs.simhubdash"]);
+            Assert.Equal("1.0.0", (string)Saved(VroomDashHost.VersionsFile)["Vroom Inputs.simhubdash"]);
             Assert.False(inputs.HasUpdate);
 
             // Each plug-in with an update is staged; the missing one fails with LastError.
@@ -273,7 +275,7 @@ namespace Tests
             Directory.Delete(Path.Combine(VroomDashHost.Root, "DashTemplates", "Vroom Weather"));
             updates.ValidateInstalledDashboards();
             Assert.Null(updates.Components.Single(c => c.Name == "Vroom Weather.simhubdash").LocalVersion);
-            Assert.Null(JObject.Parse(File.ReadAllText(VroomDashHost.VersionsFile))["Vroom Weather.simhubdash"]);
+            Assert.Null(Saved(VroomDashHost.VersionsFile)["Vroom Weather.simhubdash"]);
         }
     }
 }
