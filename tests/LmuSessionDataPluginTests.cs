@@ -143,6 +143,12 @@ namespace Tests
             Assert.Equal(F(1.25, "G"), values["Race.GapToNextDriver"]);
             // Only the attached names, Plugin.Version and Version: no value under another name.
             Assert.Equal(SessionProperties.Length + 2, host.Manager.PropertyNames.Count());
+
+            // A JSON-null grip preset reads as "No Data", and the rest of the tick goes on.
+            ServeSessions(null);
+            ServeTires(5);
+            Assert.True(TestServer.WaitFor(() => "5".Equals(host.Manager.GetPropertyValue("Tires.NewTiresAvailable"))
+                && "No Data".Equals(host.Plugin.GetSessionData("Session.TrackSurface.Practice"))));
         }
 
         [Fact]

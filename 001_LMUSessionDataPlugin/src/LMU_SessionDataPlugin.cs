@@ -439,7 +439,7 @@ namespace LMU_SessionDataPlugin
                 { "User: AutoSave", "Dry" }
             };
 
-            return preset_map.TryGetValue(preset, out string mapped) ? mapped : preset;
+            return preset != null && preset_map.TryGetValue(preset, out string mapped) ? mapped : preset;
         }
 
         /// <summary>
@@ -457,7 +457,7 @@ namespace LMU_SessionDataPlugin
                 { "100%", "Realistic" }
             };
 
-            return preset_map.TryGetValue(preset, out string mapped) ? mapped : preset;
+            return preset != null && preset_map.TryGetValue(preset, out string mapped) ? mapped : preset;
         }
 
         /// <summary>
