@@ -340,7 +340,7 @@ namespace VroomDash
             this.AttachDelegate("DataAltNightWarm", () => "#C16100");
             this.AttachDelegate("DataAltNightCold", () => "#007CA6");
             this.AttachDelegate("DataAltNightCustom", () => Settings?.DataAltNightCustom ?? "#FFFFFF");
-            this.AttachDelegate("DataAlt2Day", () => "#Black");
+            this.AttachDelegate("DataAlt2Day", () => "Black");
             this.AttachDelegate("DataAlt2DayCustom", () => Settings?.DataAlt2DayCustom ?? "#FFFFFF");
             this.AttachDelegate("DataAlt2NightWarm", () => "#000000");
             this.AttachDelegate("DataAlt2NightCold", () => "#FFFFFF");
