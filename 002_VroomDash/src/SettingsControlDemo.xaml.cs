@@ -243,26 +243,28 @@ namespace VroomDash
 
         private void OpenColorDialog(TextBox targetTextBox)
         {
-            var colorDialog = new System.Windows.Forms.ColorDialog();
-            colorDialog.FullOpen = true;
-            colorDialog.Color = System.Drawing.Color.White;
+            using (var colorDialog = new System.Windows.Forms.ColorDialog())
+            {
+                colorDialog.FullOpen = true;
+                colorDialog.Color = System.Drawing.Color.White;
 
-            // PRÉREMPLISSEMENT avec la valeur actuelle
-            try
-            {
-                var currentColor = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(targetTextBox.Text);
-                colorDialog.Color = System.Drawing.Color.FromArgb(currentColor.R, currentColor.G, currentColor.B);
-            }
-            catch
-            {
-                // Si la valeur est invalide, garde blanc par défaut
-            }
+                // PRÉREMPLISSEMENT avec la valeur actuelle
+                try
+                {
+                    var currentColor = (System.Windows.Media.Color)System.Windows.Media.ColorConverter.ConvertFromString(targetTextBox.Text);
+                    colorDialog.Color = System.Drawing.Color.FromArgb(currentColor.R, currentColor.G, currentColor.B);
+                }
+                catch
+                {
+                    // Si la valeur est invalide, garde blanc par défaut
+                }
 
-            if (colorDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
-            {
-                targetTextBox.Text = $"#{colorDialog.Color.R:X2}{colorDialog.Color.G:X2}{colorDialog.Color.B:X2}";
-                SaveColorFromTextBox(targetTextBox);
-                UpdatePreviewFromTextBox(targetTextBox);
+                if (colorDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                {
+                    targetTextBox.Text = $"#{colorDialog.Color.R:X2}{colorDialog.Color.G:X2}{colorDialog.Color.B:X2}";
+                    SaveColorFromTextBox(targetTextBox);
+                    UpdatePreviewFromTextBox(targetTextBox);
+                }
             }
         }
 
@@ -691,10 +693,10 @@ namespace VroomDash
         private void ReportBugButton_Click(object sender, RoutedEventArgs e)
         {
             if (_reportBugCooldown) return;
-            _reportBugCooldown = true;
 
             // Copy email to clipboard
             Clipboard.SetText("contact@support.example");
+            _reportBugCooldown = true;
 
             // Change button appearance
             var btn = sender as Button;
