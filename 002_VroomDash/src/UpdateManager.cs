@@ -360,13 +360,15 @@ namespace VroomDash
             if (string.IsNullOrEmpty(component.DownloadUrl))
                 return false;
 
+            HttpResponseMessage response = null;
+            string tempFile = null;
             try
             {
-                var response = await _http.GetAsync(component.DownloadUrl, HttpCompletionOption.ResponseHeadersRead);
+                response = await _http.GetAsync(component.DownloadUrl, HttpCompletionOption.ResponseHeadersRead);
                 response.EnsureSuccessStatusCode();
 
                 var totalBytes = response.Content.Headers.ContentLength ?? -1;
-                var tempFile = Path.GetTempFileName();
+                tempFile = Path.GetTempFileName();
 
                 using (var stream = await response.Content.ReadAsStreamAsync())
                 using (var fileStream = new FileStream(tempFile, FileMode.Create, FileAccess.Write))
@@ -445,6 +447,8 @@ namespace VroomDash
             }
             catch (Exception ex)
             {
+                response?.Dispose();
+                try { File.Delete(tempFile); } catch { }
                 LastError = "Download failed (" + component.Name + "): " + ex.Message;
                 Current.Info("[VroomDash] " + LastError);
                 return false;
@@ -453,12 +457,14 @@ namespace VroomDash
 
         private async Task DownloadBundledFileAsync(BundledFileInfo bundled, string parentType)
         {
+            HttpResponseMessage response = null;
+            string tempFile = null;
             try
             {
-                var response = await _http.GetAsync(bundled.Url, HttpCompletionOption.ResponseHeadersRead);
+                response = await _http.GetAsync(bundled.Url, HttpCompletionOption.ResponseHeadersRead);
                 response.EnsureSuccessStatusCode();
 
-                var tempFile = Path.GetTempFileName();
+                tempFile = Path.GetTempFileName();
                 using (var stream = await response.Content.ReadAsStreamAsync())
                 using (var fs = new FileStream(tempFile, FileMode.Create, FileAccess.Write))
                     await stream.CopyToAsync(fs);
@@ -479,6 +485,8 @@ namespace VroomDash
             }
             catch (Exception ex)
             {
+                response?.Dispose();
+                try { File.Delete(tempFile); } catch { }
                 Current.Info("[VroomDash] Bundled download failed (" + bundled.Name + "): " + ex.Message);
             }
         }
