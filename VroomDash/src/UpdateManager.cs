@@ -564,7 +564,7 @@ namespace VroomDash
                 // Step 3: check appmanifest_2399420.acf in each library
                 foreach (var libPath in libraryPaths)
                 {
-                    var appManifest = Path.Combine(libPath, "steamapps", "appmanifest_2399420.acf");
+                    var appManifest = Path.Combine(libPath, "steamapps", "appmanifest_" + LmuSteamAppId + ".acf");
                     if (File.Exists(appManifest))
                     {
                         // Parse installdir from ACF
