@@ -130,7 +130,7 @@ namespace VroomDash
                     // GetRpm is thus called 17 times per gear or car change, and never on a
                     // property read.
                     _redlineRpm = _currentLedConfig.GetRpm(0, normalizedGear);
-                    for (int led = 1; led <= 16; led++)
+                    for (int led = 1; led <= CarLedConfig.MaxLeds; led++)
                         _ledRpms[led] = _currentLedConfig.GetRpm(led, normalizedGear);
                 }
             }
@@ -188,17 +188,15 @@ namespace VroomDash
             // Individual update flags per component
             foreach (var component in UpdateManager.Components)
             {
-                // Each delegate closes over its own component, so every flag reports on the
-                // component it was made for.
-                var captured = component;
                 // Builds the property name from the component name: ".simhubdash" is removed,
                 // spaces are dropped and the remaining dots become underscores. For example, "My
                 // Dash.simhubdash" gives Update.MyDash and "ext.js" gives Update.ext_js.
-                string key = "Update." + captured.Name.Replace(".simhubdash", "").Replace(" ", "").Replace(".", "_");
+                string key = "Update." + component.Name.Replace(".simhubdash", "").Replace(" ", "").Replace(".", "_");
                 // True only when a local version is known and HasUpdate is set, so a component
-                // with no local version never reports an update.
+                // with no local version never reports an update. Each delegate closes over its
+                // own component, so every flag reports on the component it was made for.
                 this.AttachDelegate(key, () =>
-                    !string.IsNullOrEmpty(captured.LocalVersion) && captured.HasUpdate);
+                    !string.IsNullOrEmpty(component.LocalVersion) && component.HasUpdate);
             }
 
             // Gives the local time at each read.
